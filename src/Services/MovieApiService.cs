@@ -11,7 +11,7 @@ namespace FilmBibliothek.Services
     {
         private readonly HttpClient _httpClient;
         private const string API_KEY = "YOUR_TMDB_API_KEY";
-        private const string BASE_URL = "https://api.themoviedb.org/3";
+        private static readonly string BASE_URL = Environment.GetEnvironmentVariable("TMDB_BASE_URL") ?? "https://api.themoviedb.org/3";
         private const string LANGUAGE = "de-DE";
 
         public MovieApiService()

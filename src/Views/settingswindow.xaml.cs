@@ -68,12 +68,15 @@ namespace FilmBibliothek.Views
             // Datenbank verbinden, um Fenster-Sequenzierung zu steuern
             using (var context = new FilmDbContext(settings.GetConnectionString()))
             {
+                // Legt Datenbank und Tabellen beim ersten Start an
+                context.Database.EnsureCreated();
+
                 // Any user in the table means setup is done; an empty table sends the next step
                 // into first-administrator registration.
                 bool usersExist = context.Users.Any();
 
-                // Runs outside any try block, so a wrong server or missing Users table throws
-                // after the settings file has already been written.
+                // Runs outside any try block, so a wrong server throws after the settings file
+                // has already been written.
                 if (!usersExist)
                 {
                     // Gar keine Benutzer vorhanden -> Erststart-Modus
