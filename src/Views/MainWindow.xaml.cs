@@ -26,7 +26,7 @@ namespace FilmBibliothek.Views
         private bool _isUpdatingOverlayCategory = false;
         /// <summary>
         /// Guards both the medium and the platform combo box. Filling them in
-        /// viewGrid_MouseDoubleClick would otherwise trigger database updates and toasts.
+        /// ShowMovieOverlay would otherwise trigger database updates and toasts.
         /// </summary>
         private bool _isUpdatingOverlayMedium = false;
 
@@ -373,9 +373,19 @@ namespace FilmBibliothek.Views
         }
         private void btnEditMovie_Click(object sender, RoutedEventArgs e)
         {
+            // The button sits in the row, so its DataContext is that row's item.
+            if ((sender as FrameworkElement)?.DataContext is MovieItem selectedItem) ShowMovieOverlay(selectedItem);
         }
         private void ctxCopy_Click(object sender, RoutedEventArgs e)
         {
+            MovieItem? selectedItem = viewList.Visibility == System.Windows.Visibility.Visible
+                ? viewList.SelectedItem as MovieItem
+                : viewGrid.SelectedItem as MovieItem;
+
+            if (selectedItem?.Movie == null) return;
+
+            Clipboard.SetText(selectedItem.Movie.Title);
+            ShowToast("Titel in die Zwischenablage kopiert!");
         }
         // Klick auf eine bereits ausgewählte Zeile hebt die Auswahl wieder auf
         private void DataGridRow_PreviewMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
@@ -401,121 +411,123 @@ namespace FilmBibliothek.Views
         }
         private void viewGrid_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            if (viewGrid.SelectedItem is MovieItem selectedItem)
+            if (viewGrid.SelectedItem is MovieItem selectedItem) ShowMovieOverlay(selectedItem);
+        }
+
+        private void ShowMovieOverlay(MovieItem selectedItem)
+        {
+            // The Id is set first. All later overlay handlers and note saving act on this Id,
+            // not on the selected item.
+            _currentOverlayMovieItemId = selectedItem.Id;
+            
+            lblOverlayTitle.Text = selectedItem.Movie?.Title ?? "Unbekannter Titel";
+            lblOverlayYear.Text = selectedItem.Movie?.ReleaseYear?.ToString() ?? "N/A";
+            lblOverlayRuntime.Text = selectedItem.Movie?.RuntimeInMinutes != null ? $"{selectedItem.Movie.RuntimeInMinutes} min" : "Laufzeit unbekannt";
+            lblOverlayDirector.Text = selectedItem.Movie?.Director ?? "Unbekannt";
+            lblOverlayCast.Text = selectedItem.Movie?.Cast ?? "Unbekannt";
+            lblOverlayDescription.Text = !string.IsNullOrWhiteSpace(selectedItem.Movie?.Description) ? selectedItem.Movie.Description : "Keine Beschreibung vorhanden.";
+
+            // Serien-Anzeige durchschalten
+            if (selectedItem.Movie != null && selectedItem.Movie.IsSeries)
             {
-                // The Id is set first. All later overlay handlers and note saving act on this Id,
-                // not on the selected item.
-                _currentOverlayMovieItemId = selectedItem.Id;
-                
-                lblOverlayTitle.Text = selectedItem.Movie?.Title ?? "Unbekannter Titel";
-                lblOverlayYear.Text = selectedItem.Movie?.ReleaseYear?.ToString() ?? "N/A";
-                lblOverlayRuntime.Text = selectedItem.Movie?.RuntimeInMinutes != null ? $"{selectedItem.Movie.RuntimeInMinutes} min" : "Laufzeit unbekannt";
-                lblOverlayDirector.Text = selectedItem.Movie?.Director ?? "Unbekannt";
-                lblOverlayCast.Text = selectedItem.Movie?.Cast ?? "Unbekannt";
-                lblOverlayDescription.Text = !string.IsNullOrWhiteSpace(selectedItem.Movie?.Description) ? selectedItem.Movie.Description : "Keine Beschreibung vorhanden.";
-
-                // Serien-Anzeige durchschalten
-                if (selectedItem.Movie != null && selectedItem.Movie.IsSeries)
-                {
-                    pnlOverlaySeriesInfo.Visibility = Visibility.Visible;
-                    lblOverlayTotalSeasons.Text = selectedItem.Movie.TotalSeasons?.ToString() ?? "Unbekannt";
-                    // An empty OwnedSeasons value is shown as "Alle".
-                    lblOverlayOwnedSeasons.Text = !string.IsNullOrWhiteSpace(selectedItem.OwnedSeasons) ? selectedItem.OwnedSeasons : "Alle";
-                }
-                else
-                {
-                    pnlOverlaySeriesInfo.Visibility = Visibility.Collapsed;
-                }
-
-                // Notiz Felder aktualisieren
-                txtOverlayNotes.Text = selectedItem.Notes ?? "";
-                lblNotesSaved.Visibility = Visibility.Collapsed;
-
-                // Cover Image laden
-                if (!string.IsNullOrEmpty(selectedItem.Movie?.CoverUrl))
-                {
-                    // Any malformed or relative URI throws in the Uri constructor and just leaves
-                    // the cover empty.
-                    try { imgOverlayCover.Source = new BitmapImage(new Uri(selectedItem.Movie.CoverUrl)); }
-                    catch { imgOverlayCover.Source = null; }
-                }
-                else
-                {
-                    imgOverlayCover.Source = null;
-                }
-
-                // Einstellungen für Kategorie, Medium & Anbieter
-                _isUpdatingOverlayCategory = true;
-                _isUpdatingOverlayMedium = true;
-
-                // The combo shares the sidebar's category list. A category missing from that list,
-                // or null, leaves the selection empty.
-                cmbOverlayCategory.ItemsSource = lstCategories.ItemsSource;
-                cmbOverlayCategory.SelectedItem = selectedItem.CustomCategory;
-
-                var mediumOptions = new List<MediaOption>();
-                // Index 0 is always the wishlist entry, with MediaType null. The IsWishlist branch
-                // below and cmbOverlayMedium_SelectionChanged rely on that.
-                mediumOptions.Add(new MediaOption { DisplayName = "✨ Wunschliste", MediaType = null });
-                if (AppDataCache.MediaTypes != null)
-                {
-                    foreach (var m in AppDataCache.MediaTypes)
-                    {
-                        string icon = "🎬";
-                        if (m.Name.Contains("DVD", StringComparison.OrdinalIgnoreCase) || m.Name.Contains("Blu", StringComparison.OrdinalIgnoreCase)) icon = "💿";
-                        else if (m.Name.Contains("Festplatte", StringComparison.OrdinalIgnoreCase)) icon = "💾";
-                        else if (m.Name.Contains("Stream", StringComparison.OrdinalIgnoreCase)) icon = "📡";
-                        mediumOptions.Add(new MediaOption { DisplayName = $"{icon} {m.Name}", MediaType = m });
-                    }
-                }
-                cmbOverlayMedium.ItemsSource = mediumOptions;
-                cmbOverlayMedium.DisplayMemberPath = "DisplayName";
-
-                if (selectedItem.IsWishlist)
-                {
-                    cmbOverlayMedium.SelectedIndex = 0; 
-                }
-                else
-                {
-                    // A MediaTypeId that is not in the cache gives no match, and the combo stays
-                    // empty.
-                    var match = mediumOptions.FirstOrDefault(m => m.MediaType?.Id == selectedItem.MediaTypeId);
-                    cmbOverlayMedium.SelectedItem = match;
-                }
-
-                var providerOptions = new List<PlatformOption>();
-                if (AppDataCache.Platforms != null)
-                {
-                    foreach (var p in AppDataCache.Platforms)
-                    {
-                        string icon = "☁️";
-                        if (p.Name.Contains("Google", StringComparison.OrdinalIgnoreCase) || p.Name.Contains("YouTube", StringComparison.OrdinalIgnoreCase)) icon = "▶️";
-                        else if (p.Name.Contains("Amazon", StringComparison.OrdinalIgnoreCase)) icon = "🛒";
-                        else if (p.Name.Contains("Anderer", StringComparison.OrdinalIgnoreCase)) icon = "🌐";
-                        providerOptions.Add(new PlatformOption { DisplayName = $"{icon} {p.Name}", Platform = p });
-                    }
-                }
-                cmbOverlayPlatform.ItemsSource = providerOptions;
-                cmbOverlayPlatform.DisplayMemberPath = "DisplayName";
-
-                if (selectedItem.PlatformId != null)
-                {
-                    var provMatch = providerOptions.FirstOrDefault(p => p.Platform?.Id == selectedItem.PlatformId);
-                    cmbOverlayPlatform.SelectedItem = provMatch;
-                    // The platform combo is shown whenever the item has a platform, whatever its
-                    // medium.
-                    cmbOverlayPlatform.Visibility = Visibility.Visible;
-                }
-                else
-                {
-                    cmbOverlayPlatform.Visibility = Visibility.Collapsed;
-                }
-
-                _isUpdatingOverlayMedium = false;
-                _isUpdatingOverlayCategory = false;
-
-                overlayDetail.Visibility = Visibility.Visible;
+                pnlOverlaySeriesInfo.Visibility = Visibility.Visible;
+                lblOverlayTotalSeasons.Text = selectedItem.Movie.TotalSeasons?.ToString() ?? "Unbekannt";
+                // An empty OwnedSeasons value is shown as "Alle".
+                lblOverlayOwnedSeasons.Text = !string.IsNullOrWhiteSpace(selectedItem.OwnedSeasons) ? selectedItem.OwnedSeasons : "Alle";
             }
+            else
+            {
+                pnlOverlaySeriesInfo.Visibility = Visibility.Collapsed;
+            }
+
+            // Notiz Felder aktualisieren
+            txtOverlayNotes.Text = selectedItem.Notes ?? "";
+            lblNotesSaved.Visibility = Visibility.Collapsed;
+
+            // Cover Image laden
+            if (!string.IsNullOrEmpty(selectedItem.Movie?.CoverUrl))
+            {
+                // Any malformed or relative URI throws in the Uri constructor and just leaves
+                // the cover empty.
+                try { imgOverlayCover.Source = new BitmapImage(new Uri(selectedItem.Movie.CoverUrl)); }
+                catch { imgOverlayCover.Source = null; }
+            }
+            else
+            {
+                imgOverlayCover.Source = null;
+            }
+
+            // Einstellungen für Kategorie, Medium & Anbieter
+            _isUpdatingOverlayCategory = true;
+            _isUpdatingOverlayMedium = true;
+
+            // The combo shares the sidebar's category list. A category missing from that list,
+            // or null, leaves the selection empty.
+            cmbOverlayCategory.ItemsSource = lstCategories.ItemsSource;
+            cmbOverlayCategory.SelectedItem = selectedItem.CustomCategory;
+
+            var mediumOptions = new List<MediaOption>();
+            // Index 0 is always the wishlist entry, with MediaType null. The IsWishlist branch
+            // below and cmbOverlayMedium_SelectionChanged rely on that.
+            mediumOptions.Add(new MediaOption { DisplayName = "✨ Wunschliste", MediaType = null });
+            if (AppDataCache.MediaTypes != null)
+            {
+                foreach (var m in AppDataCache.MediaTypes)
+                {
+                    string icon = "🎬";
+                    if (m.Name.Contains("DVD", StringComparison.OrdinalIgnoreCase) || m.Name.Contains("Blu", StringComparison.OrdinalIgnoreCase)) icon = "💿";
+                    else if (m.Name.Contains("Festplatte", StringComparison.OrdinalIgnoreCase)) icon = "💾";
+                    else if (m.Name.Contains("Stream", StringComparison.OrdinalIgnoreCase)) icon = "📡";
+                    mediumOptions.Add(new MediaOption { DisplayName = $"{icon} {m.Name}", MediaType = m });
+                }
+            }
+            cmbOverlayMedium.ItemsSource = mediumOptions;
+            cmbOverlayMedium.DisplayMemberPath = "DisplayName";
+
+            if (selectedItem.IsWishlist)
+            {
+                cmbOverlayMedium.SelectedIndex = 0; 
+            }
+            else
+            {
+                // A MediaTypeId that is not in the cache gives no match, and the combo stays
+                // empty.
+                var match = mediumOptions.FirstOrDefault(m => m.MediaType?.Id == selectedItem.MediaTypeId);
+                cmbOverlayMedium.SelectedItem = match;
+            }
+
+            var providerOptions = new List<PlatformOption>();
+            if (AppDataCache.Platforms != null)
+            {
+                foreach (var p in AppDataCache.Platforms)
+                {
+                    string icon = "☁️";
+                    if (p.Name.Contains("Google", StringComparison.OrdinalIgnoreCase) || p.Name.Contains("YouTube", StringComparison.OrdinalIgnoreCase)) icon = "▶️";
+                    else if (p.Name.Contains("Amazon", StringComparison.OrdinalIgnoreCase)) icon = "🛒";
+                    else if (p.Name.Contains("Anderer", StringComparison.OrdinalIgnoreCase)) icon = "🌐";
+                    providerOptions.Add(new PlatformOption { DisplayName = $"{icon} {p.Name}", Platform = p });
+                }
+            }
+            cmbOverlayPlatform.ItemsSource = providerOptions;
+            cmbOverlayPlatform.DisplayMemberPath = "DisplayName";
+
+            if (selectedItem.PlatformId != null)
+            {
+                var provMatch = providerOptions.FirstOrDefault(p => p.Platform?.Id == selectedItem.PlatformId);
+                cmbOverlayPlatform.SelectedItem = provMatch;
+                // The platform combo is shown whenever the item has a platform, whatever its
+                // medium.
+                cmbOverlayPlatform.Visibility = Visibility.Visible;
+            }
+            else
+            {
+                cmbOverlayPlatform.Visibility = Visibility.Collapsed;
+            }
+
+            _isUpdatingOverlayMedium = false;
+            _isUpdatingOverlayCategory = false;
+
+            overlayDetail.Visibility = Visibility.Visible;
         }
 
         private void btnOverlayBack_Click(object sender, RoutedEventArgs e)

@@ -76,6 +76,12 @@ namespace FilmBibliothek.Views
                 MessageBox.Show("Benutzerkonto wurde erfolgreich angelegt!",
                                 "Erfolg", MessageBoxButton.OK, MessageBoxImage.Information);
 
+                // Beim ersten Start geht es danach zur Anmeldung; als Dialog kehrt das Fenster zurück
+                if (_isFirstAdmin)
+                {
+                    new LoginWindow().Show();
+                }
+
                 // The window closes only after a successful save; on a database error it stays
                 // open with the entered data.
                 this.Close();
