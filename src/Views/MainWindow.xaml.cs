@@ -370,6 +370,19 @@ namespace FilmBibliothek.Views
         }
         private void menuAdminMedia_Click(object sender, RoutedEventArgs e)
         {
+            var win = new AdminMediaWindow { Owner = this };
+            win.ShowDialog();
+
+            // Medientypen und Plattformen neu laden, damit Seitenleiste, Overlay und "Neu" die
+            // Änderungen zeigen; die Einträge bekommen dabei ihr MediaType und Platform neu.
+            var settings = SettingsManager.LoadSettings();
+            if (settings == null) return;
+
+            using (var context = new FilmDbContext(settings.GetConnectionString()))
+            {
+                AppDataCache.InitializeCache(context);
+            }
+            RefreshMovieLists();
         }
         private void btnEditMovie_Click(object sender, RoutedEventArgs e)
         {

@@ -132,5 +132,43 @@ namespace FilmBibliothek.Tests
                 Assert.Single(context.Movies);
             }
         }
+
+        [Fact]
+        public void MediaTypesAndPlatformsInUseAreNotDeleted()
+        {
+            string connectionString = NewDatabase().GetConnectionString();
+            using (var context = new FilmDbContext(connectionString))
+            {
+                context.Database.EnsureCreated();
+                var movie = new Movie { TmdbId = "70523", Title = "Dark", OriginalTitle = "Dark", IsSeries = true };
+                context.MovieItems.Add(new MovieItem { User = NewUser("anna"), Movie = movie, MediaType = new MediaType { Name = "Stream" }, Platform = new Platform { Name = "Amazon" } });
+                context.MediaTypes.Add(new MediaType { Name = "Festplatte" });
+                context.SaveChanges();
+            }
+
+            // AdminMediaWindow.btnDelete_Click
+            using (var context = new FilmDbContext(connectionString))
+            {
+                context.MediaTypes.Remove(context.MediaTypes.First(m => m.Name == "Stream"));
+                Assert.Throws<DbUpdateException>(() => context.SaveChanges());
+            }
+            using (var context = new FilmDbContext(connectionString))
+            {
+                context.Platforms.Remove(context.Platforms.First(p => p.Name == "Amazon"));
+                Assert.Throws<DbUpdateException>(() => context.SaveChanges());
+            }
+            using (var context = new FilmDbContext(connectionString))
+            {
+                context.MediaTypes.Remove(context.MediaTypes.First(m => m.Name == "Festplatte"));
+                context.SaveChanges();
+            }
+
+            using (var context = new FilmDbContext(connectionString))
+            {
+                Assert.Equal("Stream", Assert.Single(context.MediaTypes).Name);
+                var item = context.MovieItems.Include(i => i.Platform).Single();
+                Assert.Equal("Amazon", item.Platform?.Name);
+            }
+        }
     }
 }
