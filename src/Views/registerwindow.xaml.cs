@@ -76,7 +76,7 @@ namespace FilmBibliothek.Views
                 MessageBox.Show("Benutzerkonto wurde erfolgreich angelegt!",
                                 "Erfolg", MessageBoxButton.OK, MessageBoxImage.Information);
 
-                // Beim ersten Start geht es danach zur Anmeldung; als Dialog kehrt das Fenster zurück
+                // Beim ersten Start folgt die Anmeldung, bevor dieses Fenster schließt
                 if (_isFirstAdmin)
                 {
                     new LoginWindow().Show();
