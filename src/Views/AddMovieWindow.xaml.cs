@@ -47,7 +47,7 @@ public partial class AddMovieWindow : Window
     public int SavedCount { get; private set; } = 0;
 
     /// <summary>
-    /// Bound to lstSelectedMovies; duplicates by Id are kept out in btnAddToList_Click.
+    /// Bound to lstSelectedMovies; duplicates by Id and type are kept out in btnAddToList_Click.
     /// </summary>
     public ObservableCollection<MovieDetails> SelectedMovies { get; set; } = new();
 
@@ -220,8 +220,8 @@ public partial class AddMovieWindow : Window
     // --- VORSCHAU & LISTE FÜLLEN ---
     private async void lstResults_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
-        // Each selection change starts its own detail request; a slower earlier request can finish
-        // later and overwrite the preview.
+        // Each selection change starts its own detail request; a slower earlier request that
+        // finishes after another selection is dropped.
         if (lstResults.SelectedItem is MovieSearchResult selectedResult)
         {
             lblEmptyState.Text = "Lade Details...";
@@ -232,6 +232,7 @@ public partial class AddMovieWindow : Window
             btnAddToList.IsEnabled = false;
 
             var details = await _apiService.GetDetailsAsync(selectedResult.IdString, selectedResult.IsSeries);
+            if (lstResults.SelectedItem != selectedResult) return;
 
             if (details != null)
             {
@@ -283,8 +284,8 @@ public partial class AddMovieWindow : Window
 
     private void btnAddToList_Click(object sender, RoutedEventArgs e)
     {
-        // Duplicates are rejected by Id, so the same title cannot appear twice in the selection.
-        if (_currentPreviewMovie != null && !SelectedMovies.Any(m => m.Id == _currentPreviewMovie.Id))
+        // Duplicates are rejected by Id and type, so the same title cannot appear twice in the selection.
+        if (_currentPreviewMovie != null && !SelectedMovies.Any(m => m.Id == _currentPreviewMovie.Id && m.IsSeries == _currentPreviewMovie.IsSeries))
         {
             SelectedMovies.Add(_currentPreviewMovie);
 
@@ -302,7 +303,8 @@ public partial class AddMovieWindow : Window
         // The remove button carries the movie Id in Tag through the item template binding.
         if (sender is Button btn && btn.Tag is int movieId)
         {
-            var movieToRemove = SelectedMovies.FirstOrDefault(m => m.Id == movieId);
+            // The row's own entry, since a film and a series can share an Id.
+            var movieToRemove = btn.DataContext as MovieDetails;
             if (movieToRemove != null)
             {
                 SelectedMovies.Remove(movieToRemove);
@@ -373,9 +375,10 @@ public partial class AddMovieWindow : Window
                 int currentTmdbId = movieDetails.Id;
                 string tmdbIdStr = currentTmdbId.ToString();
 
-                // Movies are shared across users and looked up by TMDb Id stored as text, so an
-                // existing row is reused instead of duplicated.
-                var dbMovie = context.Movies.FirstOrDefault(m => m.TmdbId == tmdbIdStr);
+                // Movies are shared across users and looked up by TMDb Id stored as text and by
+                // type, since films and series have separate ids, so an existing row is reused
+                // instead of duplicated.
+                var dbMovie = context.Movies.FirstOrDefault(m => m.TmdbId == tmdbIdStr && m.IsSeries == movieDetails.IsSeries);
 
                 if (dbMovie == null)
                 {

@@ -53,11 +53,11 @@ namespace FilmBibliothek.Views
                 txtAdminNewPassword.Password = ""; // Passwort-Feld immer leeren
 
                 // Correctly iterate over the ComboBoxItems in XAML
+                cmbGeschlecht.SelectedItem = null;
                 foreach (ComboBoxItem item in cmbGeschlecht.Items)
                 {
                     // Matching is by displayed text, so a stored Geschlecht that differs from the
-                    // XAML item content leaves the previous selection in place instead of clearing
-                    // it.
+                    // XAML item content leaves the selection cleared.
                     if (item.Content.ToString() == selectedUser.Geschlecht)
                     {
                         cmbGeschlecht.SelectedItem = item;
@@ -152,18 +152,25 @@ namespace FilmBibliothek.Views
                 var settings = SettingsManager.LoadSettings();
                 if (settings == null) return;
 
-                using (var context = new FilmDbContext(settings.GetConnectionString()))
+                try
                 {
-                    var userToDelete = context.Users.FirstOrDefault(u => u.Id == _selectedUserId);
-                    if (userToDelete != null)
+                    using (var context = new FilmDbContext(settings.GetConnectionString()))
                     {
-                        // The prompt promises the user's whole library goes too, which relies on
-                        // the database or model removing dependent rows along with the user.
-                        context.Users.Remove(userToDelete);
-                        context.SaveChanges();
-                        MessageBox.Show("Benutzer wurde gelöscht.", "Erfolg", MessageBoxButton.OK, MessageBoxImage.Information);
-                        LoadUsers();
+                        var userToDelete = context.Users.FirstOrDefault(u => u.Id == _selectedUserId);
+                        if (userToDelete != null)
+                        {
+                            // The prompt promises the user's whole library goes too, which relies on
+                            // the database or model removing dependent rows along with the user.
+                            context.Users.Remove(userToDelete);
+                            context.SaveChanges();
+                            MessageBox.Show("Benutzer wurde gelöscht.", "Erfolg", MessageBoxButton.OK, MessageBoxImage.Information);
+                            LoadUsers();
+                        }
                     }
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Fehler beim Löschen:\n" + ex.Message, "Datenbankfehler", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
         }

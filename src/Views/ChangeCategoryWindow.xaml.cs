@@ -71,18 +71,26 @@ namespace FilmBibliothek.Views
                     // stops the item update as well.
                     if (settings != null)
                     {
-                        using (var context = new FilmDbContext(settings.GetConnectionString()))
+                        try
                         {
-                            var newCategory = new UserCategory
+                            using (var context = new FilmDbContext(settings.GetConnectionString()))
                             {
-                                Name = selectedCat,
-                                UserId = AppDataCache.CurrentUser.Id
-                            };
-                            context.UserCategories.Add(newCategory);
-                            context.SaveChanges();
+                                var newCategory = new UserCategory
+                                {
+                                    Name = selectedCat,
+                                    UserId = AppDataCache.CurrentUser.Id
+                                };
+                                context.UserCategories.Add(newCategory);
+                                context.SaveChanges();
 
-                            // Im lokalen Cache direkt registrieren
-                            AppDataCache.UserCategories.Add(newCategory);
+                                // Im lokalen Cache direkt registrieren
+                                AppDataCache.UserCategories.Add(newCategory);
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            MessageBox.Show("Fehler: " + ex.Message);
+                            return;
                         }
                     }
                 }

@@ -149,7 +149,7 @@ namespace FilmBibliothek.Views
                 if (selectedMedia.Contains("✨ Wunschliste"))
                     filteredItems = filteredItems.Where(m => m.IsWishlist == true);
                 else if (selectedMedia.Contains("📡 Stream"))
-                    filteredItems = filteredItems.Where(m => m.MediaType != null && m.MediaType.Name.Contains("Stream", StringComparison.OrdinalIgnoreCase));
+                    filteredItems = filteredItems.Where(m => m.MediaType != null && "📡 " + m.MediaType.Name == selectedMedia);
                 else if (selectedMedia.Contains("☁️") || selectedMedia.Contains("▶️") || selectedMedia.Contains("🛒") || selectedMedia.Contains("🌐"))
                 {
                     // The name is the text after the first space. For example, "▶️ YouTube" gives
@@ -254,13 +254,17 @@ namespace FilmBibliothek.Views
                         // Each database action opens a fresh context from freshly loaded settings,
                         // and nothing in this window keeps a context alive. A null settings object
                         // skips saving silently, yet the text box is still cleared.
-                        using var context = new FilmDbContext(settings.GetConnectionString());
-                        var dbCategory = new UserCategory { Name = newCat, UserId = AppDataCache.CurrentUser!.Id };
-                        context.UserCategories.Add(dbCategory);
-                        context.SaveChanges();
-                        // The entity is added to the cache only after SaveChanges, so it already
-                        // carries its database Id.
-                        AppDataCache.UserCategories.Add(dbCategory);
+                        try
+                        {
+                            using var context = new FilmDbContext(settings.GetConnectionString());
+                            var dbCategory = new UserCategory { Name = newCat, UserId = AppDataCache.CurrentUser!.Id };
+                            context.UserCategories.Add(dbCategory);
+                            context.SaveChanges();
+                            // The entity is added to the cache only after SaveChanges, so it already
+                            // carries its database Id.
+                            AppDataCache.UserCategories.Add(dbCategory);
+                        }
+                        catch (Exception ex) { MessageBox.Show("Fehler beim Speichern:\n" + ex.Message); return; }
                     }
                     UpdateCategoryList();
                 }
@@ -632,7 +636,13 @@ namespace FilmBibliothek.Views
                     context.SaveChanges();
 
                     var memItem = AppDataCache.UserMovieItems.FirstOrDefault(mi => mi.Id == _currentOverlayMovieItemId);
-                    if (memItem != null) updateAction(memItem);
+                    if (memItem != null)
+                    {
+                        updateAction(memItem);
+                        // The filters and icons read the navigations, so they follow the changed ids.
+                        memItem.MediaType = AppDataCache.MediaTypes.FirstOrDefault(m => m.Id == memItem.MediaTypeId);
+                        memItem.Platform = AppDataCache.Platforms.FirstOrDefault(p => p.Id == memItem.PlatformId);
+                    }
 
                     // Refiltering rebuilds both views, so a changed category or medium can move
                     // the item out of the current filter.

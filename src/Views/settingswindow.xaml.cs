@@ -62,39 +62,46 @@ namespace FilmBibliothek.Views
                 Password = txtPassword.Password
             };
 
-            // Speichere die Verbindung permanent in der AppData settings.json
-            SettingsManager.SaveSettings(settings);
-
             // Datenbank verbinden, um Fenster-Sequenzierung zu steuern
-            using (var context = new FilmDbContext(settings.GetConnectionString()))
+            try
             {
-                // Legt Datenbank und Tabellen beim ersten Start an
-                context.Database.EnsureCreated();
-
-                // Any user in the table means setup is done; an empty table sends the next step
-                // into first-administrator registration.
-                bool usersExist = context.Users.Any();
-
-                // Runs outside any try block, so a wrong server throws after the settings file
-                // has already been written.
-                if (!usersExist)
+                using (var context = new FilmDbContext(settings.GetConnectionString()))
                 {
-                    // Gar keine Benutzer vorhanden -> Erststart-Modus
-                    MessageBox.Show("Es existiert noch kein Benutzer in der Datenbank.\nBitte lege nun den ersten Benutzer (Administrator) an.",
-                                    "Erster Start",
-                                    MessageBoxButton.OK,
-                                    MessageBoxImage.Information);
+                    // Legt Datenbank und Tabellen beim ersten Start an
+                    context.Database.EnsureCreated();
 
-                    // Öffne Registrierungsfenster im Admin-Setup-Modus
-                    RegisterWindow registerWindow = new RegisterWindow(isFirstAdmin: true);
-                    registerWindow.Show();
+                    // Any user in the table means setup is done; an empty table sends the next step
+                    // into first-administrator registration.
+                    bool usersExist = context.Users.Any();
+
+                    // Speichere die Verbindung permanent in der AppData settings.json, erst wenn sie
+                    // funktioniert; ein Fehler davor lässt das Fenster zur Korrektur offen.
+                    SettingsManager.SaveSettings(settings);
+
+                    if (!usersExist)
+                    {
+                        // Gar keine Benutzer vorhanden -> Erststart-Modus
+                        MessageBox.Show("Es existiert noch kein Benutzer in der Datenbank.\nBitte lege nun den ersten Benutzer (Administrator) an.",
+                                        "Erster Start",
+                                        MessageBoxButton.OK,
+                                        MessageBoxImage.Information);
+
+                        // Öffne Registrierungsfenster im Admin-Setup-Modus
+                        RegisterWindow registerWindow = new RegisterWindow(isFirstAdmin: true);
+                        registerWindow.Show();
+                    }
+                    else
+                    {
+                        // Es gibt bereits User -> Normaler Login
+                        LoginWindow loginWindow = new LoginWindow();
+                        loginWindow.Show();
+                    }
                 }
-                else
-                {
-                    // Es gibt bereits User -> Normaler Login
-                    LoginWindow loginWindow = new LoginWindow();
-                    loginWindow.Show();
-                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Netzwerk- oder Serverfehler:\n" + ex.Message, "Fehler beim Verbinden", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
             }
 
             // Closed after the next window is shown, so the application keeps at least one open
