@@ -372,8 +372,7 @@ public partial class AddMovieWindow : Window
             // string.
             foreach (var movieDetails in SelectedMovies)
             {
-                int currentTmdbId = movieDetails.Id;
-                string tmdbIdStr = currentTmdbId.ToString();
+                string tmdbIdStr = movieDetails.Id.ToString();
 
                 // Movies are shared across users and looked up by TMDb Id stored as text and by
                 // type, since films and series have separate ids, so an existing row is reused
