@@ -28,7 +28,7 @@ namespace FilmBibliothek.Models
         [JsonPropertyName("first_air_date")]
         public string? FirstAirDate { get; set; } // Für Serien
 
-        // Hilfseffektoren für WPF-Anzeige
+        // Hilfseigenschaften für WPF-Anzeige
         public string DisplayTitle => string.IsNullOrEmpty(Title) ? Name! : Title;
         public string? DisplayDate => string.IsNullOrEmpty(ReleaseDate) ? FirstAirDate : ReleaseDate;
         /// <summary>

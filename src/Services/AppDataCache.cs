@@ -22,7 +22,7 @@ namespace FilmBibliothek.Services
         // Methode zum initialen Laden nach dem Login
         public static void InitializeCache(FilmDbContext context)
         {
-            // Systemstämme in der Datenbank auf die neue generische Bezeichnung überarbeiten
+            // Stammdaten in der Datenbank auf die neue generische Bezeichnung überarbeiten
             var physicalMedia = context.MediaTypes.FirstOrDefault(m => m.Name == "DVD");
             // Renames an old "DVD" entry on every start; the rename makes later lookups find
             // nothing, so it saves only once.
@@ -32,7 +32,7 @@ namespace FilmBibliothek.Services
                 context.SaveChanges();
             }
 
-            // Systemstämme bei fehlenden Einträgen automatisch anlegen
+            // Stammdaten bei fehlenden Einträgen automatisch anlegen
             if (!context.MediaTypes.Any())
             {
                 // Seeds in the same run only when the table is empty, so a fresh database gets

@@ -66,7 +66,7 @@ public partial class AddMovieWindow : Window
     /// </summary>
     private void LoadOptions()
     {
-        // 1. Ausgeschriebene Kategorien laden
+        // 1. Verwendete Kategorien laden
         var usedCats = AppDataCache.UserMovieItems
                                    .Select(m => m.CustomCategory)
                                    .Where(c => !string.IsNullOrWhiteSpace(c))
